@@ -1,0 +1,11 @@
+using System;
+
+namespace WhatsAppPushSchedular
+{
+    public enum LogType
+    {
+        Info,
+        Message,
+        Exception
+    }
+}
