@@ -4,7 +4,7 @@ namespace WhatsAppSchedular
     {
         public static string Email_Id = "support@mailer.example";
         public static string Subject = "Test Subject";
-        public static string Server_Name = "203.0.113.10";
+        public static string Server_Name = System.Configuration.ConfigurationManager.AppSettings["Server_Name"];
         public static int Server_Port = 25;
         public static string Password = "<SMTP_PASSWORD>";
         public static string Email_To = "alerts1@realty.example,alerts2@realty.example";

@@ -15,7 +15,7 @@ namespace WhatsAppPushSchedular
         {
             Logger log = Logger.GetInstance;
 
-            IScheduler scheduler = StdSchedulerFactory.GetDefaultScheduler();
+            IScheduler scheduler = StdSchedulerFactory.GetDefaultScheduler().Result;
             scheduler.Start();
 
             // define the job and tie it to our WhatsAppPushJob class

@@ -7,6 +7,7 @@ using System.IO;
 
 using System.Net.Mail;
 using System.Text;
+using System.Threading.Tasks;
 using DataAccessLayer;
 
 
@@ -15,7 +16,7 @@ namespace WhatsAppPushSchedular
     [DisallowConcurrentExecution]
     public class WhatsAppPushJob : IJob
     {
-        public void Execute(IJobExecutionContext context)
+        public Task Execute(IJobExecutionContext context)
         {
             Logger log = Logger.GetInstance;
             log.Log(LogType.Message, "Execute method called" + DateTime.Now.ToString());
@@ -71,6 +72,7 @@ namespace WhatsAppPushSchedular
 
                 log.Log(LogType.Message, "Service Exception :" + ex.Message);
             }
+            return Task.CompletedTask;
 
         }
 
