@@ -39,9 +39,10 @@ namespace WhatsAppPushSchedular
                     String mURL = DataRow["URL"].ToString();
                     String mParameters = DataRow["Parameters"].ToString();
 
-                    String Strmessage = MakeWebRequest(mURL + mParameters);
+                    String Strmessage = "";
                     try
                     {
+                        Strmessage = MakeWebRequest(mURL + mParameters);
                         log.Log(LogType.Message, "Response :-" + " EnquiryId : " + mEnquiry_id + " Message:" + Strmessage);
 
                         if (Strmessage.ToUpper().Trim() == "SUCCESS")

@@ -74,14 +74,16 @@ namespace WhatsAppPushSchedular.Tests
         }
 
         [Fact]
-        public async Task GatewayOutOfReachLogsServiceExceptionAndRecordsNothing()
+        public async Task GatewayOutOfReachForOneEnquiryMailsSupportAndGoesOnToTheNext()
         {
             Queue(201, "http://127.0.0.1:1/send?", "apikey=k&name=Asha&mobile=9876543210");
+            Queue(202, Gateway, "apikey=k&name=Ravi&mobile=9123456780");
 
-            string log = await RunJob();
+            await RunJob();
 
-            Assert.Contains("Service Exception :", log);
-            Assert.Equal(0, Sql("SELECT COUNT(*) FROM Enquiry_WhatsAppLog"));
+            Assert.Equal(0, Sql("SELECT COUNT(*) FROM Enquiry_WhatsAppLog WHERE Enquiry_id = 201"));
+            Assert.Equal(1, Sql("SELECT COUNT(*) FROM Enquiry_WhatsAppLog WHERE Enquiry_id = 202"));
+            Assert.Contains("Subject: WhatsApp Integrtion Failure For Enquiry Id 201", File.ReadAllText(Directory.GetFiles(MailDir).Single()));
         }
 
         [Fact]
