@@ -25,7 +25,7 @@ namespace WhatsAppPushSchedular
             DataSet mDataSet = new DataSet();
 
             String strMessageForMail;
-            strMessageForMail = strMessageForMail = "";
+            strMessageForMail = "";
             try
             {
                 mDataSet = mEventTransactionDL.GetEnquiriesSendToWhatsAppV1();
@@ -54,7 +54,7 @@ namespace WhatsAppPushSchedular
                         {
                             log.Log(LogType.Message, "Message Not Sent");
 
-                            strMessageForMail = strMessageForMail = "Message Not Sent For Enquiry Id " + mEnquiry_id.ToString() + " on " + System.DateTime.Now.ToString("dd-MMM-yyyy hh:mm:ss") + " \n with URL : " + Strmessage;
+                            strMessageForMail = "Message Not Sent For Enquiry Id " + mEnquiry_id.ToString() + " on " + System.DateTime.Now.ToString("dd-MMM-yyyy hh:mm:ss") + " \n with URL : " + Strmessage;
                             SendEmail(mEnquiry_id, Strmessage, strMessageForMail);
                         }
                     }
