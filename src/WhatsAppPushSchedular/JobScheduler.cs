@@ -13,8 +13,6 @@ namespace WhatsAppPushSchedular
     {
         public static void Start()
         {
-            Logger log = Logger.GetInstance;
-
             IScheduler scheduler = StdSchedulerFactory.GetDefaultScheduler().Result;
             scheduler.Start();
 

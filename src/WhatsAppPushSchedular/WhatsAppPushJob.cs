@@ -31,7 +31,6 @@ namespace WhatsAppPushSchedular
                 mDataSet = mEventTransactionDL.GetEnquiriesSendToWhatsAppV1();
                 log.Log(LogType.Message, "Data:-" + mDataSet.Tables[0].Rows.Count.ToString());
 
-                WhatsAppLeadDetails mWhatsAppLeadDetails = new WhatsAppLeadDetails();
                 foreach (DataRow DataRow in mDataSet.Tables[0].Rows)
                 {
                     int mEnquiry_id = Convert.ToInt32(DataRow["Enquiry_id"].ToString());
@@ -47,7 +46,7 @@ namespace WhatsAppPushSchedular
 
                         if (Strmessage.ToUpper().Trim() == "SUCCESS")
                         {
-                            int i = mEventTransactionDL.Enquiry_InsertWhatsAppLog(mEnquiry_id, mApproach_Id);
+                            mEventTransactionDL.Enquiry_InsertWhatsAppLog(mEnquiry_id, mApproach_Id);
                             log.Log(LogType.Message, "Message Send Successfully");
                         }
                         else
