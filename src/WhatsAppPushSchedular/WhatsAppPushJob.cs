@@ -31,12 +31,12 @@ namespace WhatsAppPushSchedular
                 mDataSet = mEventTransactionDL.GetEnquiriesSendToWhatsAppV1();
                 log.Log(LogType.Message, "Data:-" + mDataSet.Tables[0].Rows.Count.ToString());
 
-                foreach (DataRow DataRow in mDataSet.Tables[0].Rows)
+                foreach (DataRow mDataRow in mDataSet.Tables[0].Rows)
                 {
-                    int mEnquiry_id = Convert.ToInt32(DataRow["Enquiry_id"].ToString());
-                    int mApproach_Id = Convert.ToInt32(DataRow["Approach_Id"].ToString());
-                    String mURL = DataRow["URL"].ToString();
-                    String mParameters = DataRow["Parameters"].ToString();
+                    int mEnquiry_id = Convert.ToInt32(mDataRow["Enquiry_id"].ToString());
+                    int mApproach_Id = Convert.ToInt32(mDataRow["Approach_Id"].ToString());
+                    String mURL = mDataRow["URL"].ToString();
+                    String mParameters = mDataRow["Parameters"].ToString();
 
                     String Strmessage = "";
                     try
